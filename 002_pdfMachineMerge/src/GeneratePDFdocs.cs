@@ -1,0 +1,40 @@
+using System;
+using TelvotroLiquid = TelvotroLiquidFilters.TelvotroLiquid;
+
+namespace pdfMachineMerge
+{
+    public class GeneratePDFdocs
+    {
+        public static void generate(Merge merge, GeneratedDoc gd, string destDir) {
+            var attach = gd.attach;
+            String ext = Extension.getExtension(attach.templateFile);
+
+            // ok now load in this file and send it back as a doc...
+            string rawPDFtemplate = attach.templateFile;
+            if (!string.IsNullOrWhiteSpace(rawPDFtemplate))
+            {
+                rawPDFtemplate = TelvotroLiquid.run(gd.ge.getLiquidVars(gd.rowStart, gd.rowEnd), attach.templateFile, "\n", false, "");
+            }
+            rawPDFtemplate = Merge.sanitizeFileName(rawPDFtemplate);
+            if (rawPDFtemplate.IndexOf(".pdf") == -1)
+            {
+                rawPDFtemplate += ".pdf";
+            }
+
+            if (!System.IO.File.Exists(rawPDFtemplate))
+            {
+                throw new Exception(LANG.t("The PDF file could not be found") + rawPDFtemplate);
+            }
+            var docPath = Merge.pdfFilesDir + @"\" + gd.baseName + ext;
+            System.IO.File.Delete(docPath);
+            try
+            {
+                System.IO.File.Copy(rawPDFtemplate, docPath);
+                gd.docPath = docPath;
+            }
+            catch (Exception ie) {
+                throw new Exception(LANG.t("Error copying PDF file to temporary directory") + rawPDFtemplate + " " + docPath, ie);
+            }
+        }
+    }
+}
