@@ -6,7 +6,6 @@ using log4net;
 using DotLiquid;
 using DotLiquid.Exceptions;
 using mailer;
-using NumberToWords;
 using log4net.Core;
 using System.Runtime.Serialization;
 

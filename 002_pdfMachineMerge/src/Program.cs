@@ -226,6 +226,7 @@ namespace pdfMachineMerge {
                         if (pa.disabled) {
                             pa.disabled = false;
                             pa.enableState = "disabled";
+                            dirty = true;
                         }
                     } // end for each pdfattachment
 

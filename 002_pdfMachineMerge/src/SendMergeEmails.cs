@@ -154,9 +154,9 @@ namespace pdfMachineMerge {
                     emailParms.attachmentFileNamesList.Add(gd.pdfAttachName);
                 }
 
-                // Each email reuses one fixed .eml path, so the previous one is deleted first; a
-                // missing file is not an error.
-                emailParms.saveFileName = Program.getDataDir() + "emails\\somefile.eml";
+                // Each email gets its own .eml path, named by its file id; a missing file is not an
+                // error.
+                emailParms.saveFileName = Program.getDataDir() + "emails\\" + emailParms.fileId + ".eml";
                 try {
                     File.Delete(emailParms.saveFileName);
                 } catch (Exception e) {

@@ -1,0 +1,8 @@
+using System;
+namespace pdfMachineMerge
+{
+    public class Zipper
+    {
+        public static string parseForRepeat(string text) { throw new NotImplementedException(); }
+    }
+}
