@@ -76,7 +76,7 @@ namespace pdfMachineMerge
 
 			log.Info(args);
 
-			Process proc = Program.startProcessInBackground(node + "\\node.exe", args, node);
+			Process proc = Program.startProcessInBackground(Path.Combine(".", "node", "node.exe"), args, node);
 
 			string output = "";
 

@@ -74,7 +74,7 @@ namespace pdfMachineMerge {
             //move sign here files out of the doc list
             for (int i = 0; i < ge.docs.Count(); i++) {
                 GeneratedDoc gd =  ge.docs[i];
-                if (gd.signHereParms != null) {
+                if ((gd.signHereParms != null) && (merge.config.sendModeSetting != Config.sendMode_dontSend)) {
                     signHereList.Add(gd);
                     ge.docs.RemoveAt(i);
                     i--;

@@ -1,0 +1,140 @@
+using MimeKit;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace pdfMachineMerge.Tests
+{
+    public class PdfTests
+    {
+        static string makeData(string home, string emails)
+        {
+            string csv = "ID,name,email\n";
+            string[] to = emails.Split(',');
+            for (int i = 0; i < to.Length; i++) csv += (i + 1) + ",Name" + i + "," + to[i] + "@example.com\n";
+            File.WriteAllText(Path.Combine(home, "data.csv"), csv);
+            return Path.Combine(home, "data.csv");
+        }
+
+        static string makePdf(string home, int pages)
+        {
+            PdfDocument doc = new PdfDocument();
+            for (int i = 0; i < pages; i++) doc.AddPage();
+            doc.Save(Path.Combine(home, "template.pdf"));
+            return Path.Combine(home, "template.pdf");
+        }
+
+        /// <summary>
+        /// The PDF attachment of each saved email, by subject, written to a file.
+        /// </summary>
+        static string[] attachedPdfs(string home)
+        {
+            return Directory.GetFiles(Program.getDataDir() + "emails", "*.eml").Select(f => MimeMessage.Load(f)).OrderBy(m => m.Subject).Select((m, i) => {
+                string pdf = Path.Combine(home, "out" + i + ".pdf");
+                using (FileStream fs = File.Create(pdf)) ((MimePart)m.Attachments.Single()).Content.DecodeTo(fs);
+                return pdf;
+            }).ToArray();
+        }
+
+        /// <summary>
+        /// pdftotext of one page, or null when the PDF does not open with the password.
+        /// </summary>
+        static string pageText(string pdf, int page, string password = "")
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("pdftotext", $"-f {page} -l {page} -upw \"{password}\" \"{pdf}\" -") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process p = Process.Start(psi))
+            {
+                string text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return p.ExitCode == 0 ? text : null;
+            }
+        }
+
+        [Fact]
+        public void HtmlTemplatePrintsThroughChromeWithStationeryOnItsPageOnly()
+        {
+            string home = TestEnv.newDataDir();
+            File.WriteAllText(Path.Combine(home, "invoice.html"), "<h1>Invoice for {{name}}</h1><p>Widget 3.50</p><p style='page-break-before:always'>Terms</p>");
+            File.WriteAllText(Path.Combine(home, "stat.html"), "<p>LETTERHEAD of {{name}}</p>");
+            PdfAttach pa = new PdfAttach() { templateFile = Path.Combine(home, "invoice.html"), pdfAttachmentName = "invoice {{ID}}" };
+            pa.htmlParms.pageSize = "Letter";
+            pa.htmlParms.orientation = "Landscape";
+            pa.htmlParms.stationeryFirst.filename = Path.Combine(home, "stat.html");
+            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a,b"), "<p>Hi</p>", pa);
+            Process.Start(new ProcessStartInfo(Path.Combine(TestEnv.programDir, "..", "..", "..", "stubs", "register-chrome.sh")) { UseShellExecute = false, EnvironmentVariables = { ["HOME"] = home } }).WaitForExit();
+
+            Assert.Contains("stateComplete, PDF's generated: 2/2", TestEnv.runProgram(home, et.id));
+
+            string[] pdfs = attachedPdfs(home);
+            Assert.Equal(2, pdfs.Length);
+            Assert.Contains("Invoice for Name1", pageText(pdfs[1], 1));
+            Assert.Contains("Widget 3.50", pageText(pdfs[1], 1));
+            Assert.Contains("LETTERHEAD of Name1", pageText(pdfs[1], 1));
+            Assert.DoesNotContain("LETTERHEAD", pageText(pdfs[1], 2));
+            using (PdfDocument doc = PdfReader.Open(pdfs[0], PdfDocumentOpenMode.Import))
+            {
+                Assert.Equal(2, doc.PageCount);
+                Assert.Equal(792, doc.Pages[0].Width.Point, 0);
+                Assert.Equal(612, doc.Pages[0].Height.Point, 0);
+            }
+        }
+
+        [Fact]
+        public void HtmlTemplateWithoutChromeEndsWithHtmlPrintsMessage()
+        {
+            string home = TestEnv.newDataDir();
+            File.WriteAllText(Path.Combine(home, "invoice.html"), "<p>{{name}}</p>");
+            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a"), "<p>Hi</p>", new PdfAttach() { templateFile = Path.Combine(home, "invoice.html"), pdfAttachmentName = "invoice" });
+            Program.exePath = null;
+
+            MergeStatus status = TestEnv.runMerge(new WebApp(), et.id);
+
+            Assert.Equal("stateError", status.state);
+            Assert.Contains("chrome or chromium browser is required", status.message);
+        }
+
+        [Fact]
+        public void EachPdfOpensOnlyWithItsRowsPasswordAndCarriesItsWatermarkOnEveryPage()
+        {
+            string home = TestEnv.newDataDir();
+            PdfAttach pa = new PdfAttach() { templateFile = makePdf(home, 2), pdfAttachmentName = "doc {{ID}}" };
+            pa.ss.enable = true;
+            pa.ss.openPassword = "pw{{ID}}";
+            pa.wm.t = "Copy for {{name}}";
+            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a,b"), "<p>Hi</p>", pa);
+
+            Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
+
+            string[] pdfs = attachedPdfs(home);
+            Assert.Null(pageText(pdfs[0], 1));
+            Assert.Null(pageText(pdfs[0], 1, "pw2"));
+            Assert.Contains("Copy for Name0", pageText(pdfs[0], 1, "pw1"));
+            Assert.Contains("Copy for Name0", pageText(pdfs[0], 2, "pw1"));
+            Assert.Contains("Copy for Name1", pageText(pdfs[1], 2, "pw2"));
+        }
+
+        [Fact]
+        public void AppendedRowsGiveOneCombinedPdfSecuredOnceCombined()
+        {
+            string home = TestEnv.newDataDir();
+            PdfAttach pa = new PdfAttach() { templateFile = makePdf(home, 1), pdfAttachmentName = "doc" };
+            pa.ss.enable = true;
+            pa.ss.openPassword = "pw{{ID}}";
+            pa.wm.t = "Copy for {{name}}";
+            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a,a,a"), "<p>Hi</p>", pa);
+            et.rowsToEmailsMethod = "each_row_appends_attachment";
+            Program.saveEmailTemplate(et);
+
+            Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
+
+            string pdf = attachedPdfs(home).Single();
+            Assert.Null(pageText(pdf, 1));
+            Assert.Contains("Copy for Name0", pageText(pdf, 1, "pw3"));
+            Assert.Contains("Copy for Name2", pageText(pdf, 3, "pw3"));
+            using (PdfDocument doc = PdfReader.Open(pdf, "pw3", PdfDocumentOpenMode.Import)) Assert.Equal(3, doc.PageCount);
+        }
+    }
+}
