@@ -7,23 +7,12 @@ namespace pdfMachineMerge.Tests
 {
     public class MergeTests
     {
-        static string makeData(string home, int rows, string emails = null)
-        {
-            string pdf = Path.Combine(home, "template.pdf");
-            PdfSharp.Pdf.PdfDocument doc = new PdfSharp.Pdf.PdfDocument();
-            doc.AddPage();
-            doc.Save(pdf);
-            string csv = "ID,name,email\n";
-            for (int i = 0; i < rows; i++) csv += (i + 1) + ",Name" + i + "," + (emails == null ? "p" + i : emails.Split(',')[i]) + "@example.com\n";
-            File.WriteAllText(Path.Combine(home, "data.csv"), csv);
-            return pdf;
-        }
-
         [Fact]
         public void DontSendMakesOneEmlPerRowWithItsPdfAndRecordsIt()
         {
             string home = TestEnv.newDataDir();
-            string pdf = makeData(home, 2);
+            string pdf = TestEnv.makePdf(home, 1);
+            TestEnv.makeCsv(home, "p0,p1");
             EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "data.csv"), "<p>Dear {{name}}</p>", new PdfAttach() { templateFile = pdf, pdfAttachmentName = "doc {{ID}}" });
 
             MergeStatus status = TestEnv.runMerge(new WebApp(), et.id);
@@ -47,7 +36,8 @@ namespace pdfMachineMerge.Tests
         public void RowsWithTheSameToAddressMakeOneEmail()
         {
             string home = TestEnv.newDataDir();
-            string pdf = makeData(home, 3, "a,a,b");
+            string pdf = TestEnv.makePdf(home, 1);
+            TestEnv.makeCsv(home, "a,a,b");
             EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "data.csv"), "<p>{{name_array | join: ','}}</p>", new PdfAttach() { templateFile = pdf, pdfAttachmentName = "doc {{ID}}" });
             et.rowsToEmailsMethod = "each_row_generates_attachment";
             Program.saveEmailTemplate(et);
@@ -66,7 +56,7 @@ namespace pdfMachineMerge.Tests
         public void MissingDataSourceEndsInErrorAndUnsupportedTemplateIsReported()
         {
             string home = TestEnv.newDataDir();
-            makeData(home, 1);
+            TestEnv.makeCsv(home, "p0");
             WebApp wa = new WebApp();
             EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "nosuch.csv"), "x");
             MergeStatus status = TestEnv.runMerge(wa, et.id);
@@ -83,7 +73,8 @@ namespace pdfMachineMerge.Tests
         public void SecondStartIsRefusedAndCancelEndsTheMerge()
         {
             string home = TestEnv.newDataDir();
-            string pdf = makeData(home, 300);
+            string pdf = TestEnv.makePdf(home, 1);
+            TestEnv.makeCsv(home, string.Join(",", Enumerable.Range(0, 300).Select(i => "p" + i)));
             EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "data.csv"), "x", new PdfAttach() { templateFile = pdf, pdfAttachmentName = "doc {{ID}}" });
             WebApp wa = new WebApp();
 
@@ -100,7 +91,7 @@ namespace pdfMachineMerge.Tests
         public void SendAllToTestAddressPicksTheSelectedEmails()
         {
             string home = TestEnv.newDataDir();
-            string pdf = makeData(home, 4);
+            TestEnv.makeCsv(home, "p0,p1,p2,p3");
             Config config = (Config)Serializer.deSerialize(File.ReadAllText(Program.getDataDir() + "config.json"));
             config.sendModeSetting = Config.sendMode_sendAllEmailsTo;
             config.testModeNumberToSend = "All selected emails";

@@ -10,23 +10,6 @@ namespace pdfMachineMerge.Tests
 {
     public class PdfTests
     {
-        static string makeData(string home, string emails)
-        {
-            string csv = "ID,name,email\n";
-            string[] to = emails.Split(',');
-            for (int i = 0; i < to.Length; i++) csv += (i + 1) + ",Name" + i + "," + to[i] + "@example.com\n";
-            File.WriteAllText(Path.Combine(home, "data.csv"), csv);
-            return Path.Combine(home, "data.csv");
-        }
-
-        static string makePdf(string home, int pages)
-        {
-            PdfDocument doc = new PdfDocument();
-            for (int i = 0; i < pages; i++) doc.AddPage();
-            doc.Save(Path.Combine(home, "template.pdf"));
-            return Path.Combine(home, "template.pdf");
-        }
-
         /// <summary>
         /// The PDF attachment of each saved email, by subject, written to a file.
         /// </summary>
@@ -63,7 +46,7 @@ namespace pdfMachineMerge.Tests
             pa.htmlParms.pageSize = "Letter";
             pa.htmlParms.orientation = "Landscape";
             pa.htmlParms.stationeryFirst.filename = Path.Combine(home, "stat.html");
-            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a,b"), "<p>Hi</p>", pa);
+            EmailTemplate et = TestEnv.saveProfile(TestEnv.makeCsv(home, "a,b"), "<p>Hi</p>", pa);
             Process.Start(new ProcessStartInfo(Path.Combine(TestEnv.programDir, "..", "..", "..", "stubs", "register-chrome.sh")) { UseShellExecute = false, EnvironmentVariables = { ["HOME"] = home } }).WaitForExit();
 
             Assert.Contains("stateComplete, PDF's generated: 2/2", TestEnv.runProgram(home, et.id));
@@ -87,7 +70,7 @@ namespace pdfMachineMerge.Tests
         {
             string home = TestEnv.newDataDir();
             File.WriteAllText(Path.Combine(home, "invoice.html"), "<p>{{name}}</p>");
-            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a"), "<p>Hi</p>", new PdfAttach() { templateFile = Path.Combine(home, "invoice.html"), pdfAttachmentName = "invoice" });
+            EmailTemplate et = TestEnv.saveProfile(TestEnv.makeCsv(home, "a"), "<p>Hi</p>", new PdfAttach() { templateFile = Path.Combine(home, "invoice.html"), pdfAttachmentName = "invoice" });
             Program.exePath = null;
 
             MergeStatus status = TestEnv.runMerge(new WebApp(), et.id);
@@ -100,11 +83,11 @@ namespace pdfMachineMerge.Tests
         public void EachPdfOpensOnlyWithItsRowsPasswordAndCarriesItsWatermarkOnEveryPage()
         {
             string home = TestEnv.newDataDir();
-            PdfAttach pa = new PdfAttach() { templateFile = makePdf(home, 2), pdfAttachmentName = "doc {{ID}}" };
+            PdfAttach pa = new PdfAttach() { templateFile = TestEnv.makePdf(home, 2), pdfAttachmentName = "doc {{ID}}" };
             pa.ss.enable = true;
             pa.ss.openPassword = "pw{{ID}}";
             pa.wm.t = "Copy for {{name}}";
-            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a,b"), "<p>Hi</p>", pa);
+            EmailTemplate et = TestEnv.saveProfile(TestEnv.makeCsv(home, "a,b"), "<p>Hi</p>", pa);
 
             Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
 
@@ -120,11 +103,11 @@ namespace pdfMachineMerge.Tests
         public void AppendedRowsGiveOneCombinedPdfSecuredOnceCombined()
         {
             string home = TestEnv.newDataDir();
-            PdfAttach pa = new PdfAttach() { templateFile = makePdf(home, 1), pdfAttachmentName = "doc" };
+            PdfAttach pa = new PdfAttach() { templateFile = TestEnv.makePdf(home, 1), pdfAttachmentName = "doc" };
             pa.ss.enable = true;
             pa.ss.openPassword = "pw{{ID}}";
             pa.wm.t = "Copy for {{name}}";
-            EmailTemplate et = TestEnv.saveProfile(makeData(home, "a,a,a"), "<p>Hi</p>", pa);
+            EmailTemplate et = TestEnv.saveProfile(TestEnv.makeCsv(home, "a,a,a"), "<p>Hi</p>", pa);
             et.rowsToEmailsMethod = "each_row_appends_attachment";
             Program.saveEmailTemplate(et);
 

@@ -59,10 +59,7 @@ namespace pdfMachineMerge.Tests
     {
         static EmailTemplate profile(SendAccount sa)
         {
-            string home = TestEnv.newDataDir(Config.sendMode_liveMode), pdf = Path.Combine(home, "t.pdf");
-            PdfSharp.Pdf.PdfDocument doc = new PdfSharp.Pdf.PdfDocument();
-            doc.AddPage();
-            doc.Save(pdf);
+            string home = TestEnv.newDataDir(Config.sendMode_liveMode), pdf = TestEnv.makePdf(home, 1);
             File.WriteAllText(Path.Combine(home, "d.csv"), "ID,name,email\n1,Ann,ann@example.com\n2,Bob,bob@example.com\n");
             sa.name = "acct";
             setConfig(c => c.sendAccounts.Add(sa));

@@ -32,6 +32,27 @@ namespace pdfMachineMerge.Tests
             return home;
         }
 
+        /// <summary>
+        /// data.csv with columns ID, name, email: a row for each of the comma-separated address
+        /// names (ID 1.., name Name0.., email name@example.com).
+        /// </summary>
+        public static string makeCsv(string home, string emails)
+        {
+            string csv = "ID,name,email\n";
+            string[] to = emails.Split(',');
+            for (int i = 0; i < to.Length; i++) csv += (i + 1) + ",Name" + i + "," + to[i] + "@example.com\n";
+            File.WriteAllText(Path.Combine(home, "data.csv"), csv);
+            return Path.Combine(home, "data.csv");
+        }
+
+        public static string makePdf(string home, int pages)
+        {
+            PdfSharp.Pdf.PdfDocument doc = new PdfSharp.Pdf.PdfDocument();
+            for (int i = 0; i < pages; i++) doc.AddPage();
+            doc.Save(Path.Combine(home, "template.pdf"));
+            return Path.Combine(home, "template.pdf");
+        }
+
         public static EmailTemplate saveProfile(string dataSource, string body, params PdfAttach[] attachments)
         {
             EmailTemplate et = new EmailTemplate() { id = Guid.NewGuid().ToString(), name = "test", dataSourceFile = dataSource, dataSheet = "" };
