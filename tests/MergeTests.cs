@@ -12,8 +12,11 @@ namespace pdfMachineMerge.Tests
         {
             string home = TestEnv.newDataDir();
             string pdf = TestEnv.makePdf(home, 1);
-            TestEnv.makeCsv(home, "p0,p1");
-            EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "data.csv"), "<p>Dear {{name}}</p>", new PdfAttach() { templateFile = pdf, pdfAttachmentName = "doc {{ID}}" });
+            // each row names its PDF template: one with an upper-case extension, one without
+            File.Copy(pdf, Path.Combine(home, "Form.PDF"));
+            File.Copy(pdf, Path.Combine(home, "other.pdf"));
+            File.WriteAllText(Path.Combine(home, "data.csv"), "ID,name,email,form\n1,Name0,p0@example.com,Form.PDF\n2,Name1,p1@example.com,other\n");
+            EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "data.csv"), "<p>Dear {{name}}</p>", new PdfAttach() { templateFile = Path.Combine(home, "{{form}}"), pdfAttachmentName = "doc {{ID}}" });
 
             MergeStatus status = TestEnv.runMerge(new WebApp(), et.id);
 

@@ -37,26 +37,34 @@ namespace pdfMachineMerge.Tests
         }
 
         [Fact]
-        public void HtmlTemplatePrintsThroughChromeWithStationeryOnItsPageOnly()
+        public void HtmlTemplatePrintsThroughChromeWithStationeryOnItsPagesUnderTheWatermark()
         {
             string home = TestEnv.newDataDir();
             File.WriteAllText(Path.Combine(home, "invoice.html"), "<h1>Invoice for {{name}}</h1><p>Widget 3.50</p><p style='page-break-before:always'>Terms</p>");
             File.WriteAllText(Path.Combine(home, "stat.html"), "<p>LETTERHEAD of {{name}}</p>");
+            File.WriteAllText(Path.Combine(home, "all.html"), "<p style='margin-top:300px'>BACKGROUND</p>");
+            // the watermark merges to nothing for the first row, which keeps its PDF as printed
+            File.WriteAllText(Path.Combine(home, "data.csv"), "ID,name,email,mark\n1,Name0,a@example.com,\n2,Name1,b@example.com,CONFIDENTIAL Name1\n");
             PdfAttach pa = new PdfAttach() { templateFile = Path.Combine(home, "invoice.html"), pdfAttachmentName = "invoice {{ID}}" };
             pa.htmlParms.pageSize = "Letter";
             pa.htmlParms.orientation = "Landscape";
             pa.htmlParms.stationeryFirst.filename = Path.Combine(home, "stat.html");
-            EmailTemplate et = TestEnv.saveProfile(TestEnv.makeCsv(home, "a,b"), "<p>Hi</p>", pa);
+            pa.htmlParms.stationeryAll.filename = Path.Combine(home, "all.html");
+            pa.wm.t = "{{mark}}";
+            EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "data.csv"), "<p>Hi</p>", pa);
             Process.Start(new ProcessStartInfo(Path.Combine(TestEnv.programDir, "..", "..", "..", "stubs", "register-chrome.sh")) { UseShellExecute = false, EnvironmentVariables = { ["HOME"] = home } }).WaitForExit();
 
             Assert.Contains("stateComplete, PDF's generated: 2/2", TestEnv.runProgram(home, et.id));
 
             string[] pdfs = attachedPdfs(home);
             Assert.Equal(2, pdfs.Length);
-            Assert.Contains("Invoice for Name1", pageText(pdfs[1], 1));
-            Assert.Contains("Widget 3.50", pageText(pdfs[1], 1));
-            Assert.Contains("LETTERHEAD of Name1", pageText(pdfs[1], 1));
-            Assert.DoesNotContain("LETTERHEAD", pageText(pdfs[1], 2));
+            foreach (string text in new[] { "Invoice for Name0", "Widget 3.50", "LETTERHEAD of Name0", "BACKGROUND" }) Assert.Contains(text, pageText(pdfs[0], 1));
+            Assert.DoesNotContain("LETTERHEAD", pageText(pdfs[0], 2));
+            foreach (int page in new[] { 1, 2 })
+            {
+                Assert.Contains("BACKGROUND", pageText(pdfs[1], page));
+                Assert.Contains("CONFIDENTIAL Name1", pageText(pdfs[1], page));
+            }
             using (PdfDocument doc = PdfReader.Open(pdfs[0], PdfDocumentOpenMode.Import))
             {
                 Assert.Equal(2, doc.PageCount);
@@ -100,9 +108,14 @@ namespace pdfMachineMerge.Tests
         }
 
         [Fact]
-        public void AppendedRowsGiveOneCombinedPdfSecuredOnceCombined()
+        public void AppendedRowsGiveOneCombinedPdfSecuredOnceCombinedAndInFileModeOneSecuredPdfARow()
         {
             string home = TestEnv.newDataDir();
+            string saveDir = Path.Combine(home, "saved");
+            Config config = (Config)Serializer.deSerialize(File.ReadAllText(Program.getDataDir() + "config.json"));
+            config.saveToFolder = true;
+            config.saveDir = saveDir.Replace('/', '\\'); // a rooted Windows path, as Program.makeDir asks
+            Program.saveConfig(config);
             PdfAttach pa = new PdfAttach() { templateFile = TestEnv.makePdf(home, 1), pdfAttachmentName = "doc" };
             pa.ss.enable = true;
             pa.ss.openPassword = "pw{{ID}}";
@@ -118,6 +131,18 @@ namespace pdfMachineMerge.Tests
             Assert.Contains("Copy for Name0", pageText(pdf, 1, "pw3"));
             Assert.Contains("Copy for Name2", pageText(pdf, 3, "pw3"));
             using (PdfDocument doc = PdfReader.Open(pdf, "pw3", PdfDocumentOpenMode.Import)) Assert.Equal(3, doc.PageCount);
+            Assert.Equal(new[] { "doc.pdf" }, Directory.GetFiles(saveDir).Select(Path.GetFileName));
+            Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(saveDir, "doc.pdf")));
+
+            Directory.Delete(saveDir, true);
+            config.sendModeSetting = Config.sendMode_fileMode;
+            Program.saveConfig(config);
+            Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
+
+            string second = Path.Combine(saveDir, "doc1.pdf");
+            Assert.Null(pageText(second, 1));
+            Assert.Null(pageText(second, 1, "pw3"));
+            Assert.Contains("Copy for Name1", pageText(second, 1, "pw2"));
         }
     }
 }

@@ -60,7 +60,7 @@ namespace pdfMachineMerge.Tests
         static EmailTemplate profile(SendAccount sa)
         {
             string home = TestEnv.newDataDir(Config.sendMode_liveMode), pdf = TestEnv.makePdf(home, 1);
-            File.WriteAllText(Path.Combine(home, "d.csv"), "ID,name,email\n1,Ann,ann@example.com\n2,Bob,bob@example.com\n");
+            File.WriteAllText(Path.Combine(home, "d.csv"), "ID,name,email,email2\n1,Ann,ann@example.com,\n2,Bob,bob@example.com,bob2@example.com\n");
             sa.name = "acct";
             setConfig(c => c.sendAccounts.Add(sa));
             EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "d.csv"), "Dear {{name}}", new PdfAttach() { templateFile = pdf, pdfAttachmentName = "doc {{ID}}" });
@@ -97,8 +97,10 @@ namespace pdfMachineMerge.Tests
             using (SmtpSink sink = new SmtpSink())
             {
                 EmailTemplate et = profile(account(EMAIL_SEND_METHOD_SMTP, sink.port));
+                et.emailParms.toAddress = "{{email}}, {{email2}}"; // Ann's email2 is blank
+                Program.saveEmailTemplate(et);
                 Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
-                Assert.Equal(new[] { "ann@example.com", "bob@example.com" }, sink.rcpts);
+                Assert.Equal(new[] { "ann@example.com", "bob@example.com", "bob2@example.com" }, sink.rcpts);
                 MimeMessage m = sink.messages.Single(x => x.Subject == "Hello Bob");
                 Assert.Equal("doc 2.pdf", m.Attachments.Single().ContentDisposition.FileName);
                 Assert.Matches("^Dear Bob\\s+.* merge by ", m.TextBody);
@@ -108,6 +110,20 @@ namespace pdfMachineMerge.Tests
                 sink.rcpts.Clear();
                 Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
                 Assert.Equal(new[] { "test@example.com", "test@example.com" }, sink.rcpts);
+
+                // A merge that ends in an error (Bob has no address) leaves no connection behind
+                // for the next merge, which sends through its own account.
+                File.WriteAllText(et.dataSourceFile, "ID,name,email,email2\n1,Ann,ann@example.com,\n2,Bob,,\n");
+                et.emailParms.toAddress = "{{email}}";
+                Program.saveEmailTemplate(et);
+                setConfig(c => c.sendModeSetting = Config.sendMode_liveMode);
+                Assert.Equal("stateError", TestEnv.runMerge(new WebApp(), et.id).state);
+                using (SmtpSink other = new SmtpSink())
+                {
+                    setConfig(c => c.getSendAccount("acct").emailParms.smtpHostPort = "127.0.0.1:" + other.port);
+                    TestEnv.runMerge(new WebApp(), et.id);
+                    Assert.Equal(new[] { "ann@example.com" }, other.rcpts);
+                }
             }
         }
 

@@ -1,11 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Xunit;
 
 namespace pdfMachineMerge.Tests
@@ -36,6 +39,15 @@ namespace pdfMachineMerge.Tests
             XCloseDisplay(d);
         }
 
+        static int freePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
         static string call(Process p, string message)
         {
             p.StandardInput.WriteLine(message);
@@ -56,10 +68,7 @@ namespace pdfMachineMerge.Tests
             Process.Start("cp", "-rs \"" + TestEnv.programDir + "\" \"" + runDir + "\"").WaitForExit();
             File.Delete(Path.Combine(runDir, "pdfMachineMerge.exe"));
             File.Copy(Path.Combine(TestEnv.programDir, "pdfMachineMerge.exe"), Path.Combine(runDir, "pdfMachineMerge.exe"));
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = freePort();
             string config = Path.Combine(runDir, "pdfMachineMerge.exe.config");
             string configText = Regex.Replace(File.ReadAllText(config), "(\"webServerPort\" value=\")\\d+", "${1}" + port);
             File.Delete(config);
@@ -101,6 +110,39 @@ namespace pdfMachineMerge.Tests
                 if (!p.HasExited) p.Kill();
                 p.Dispose();
                 Directory.Delete(tmp, true);
+            }
+        }
+
+        [Fact]
+        public void DownloadDialogShowsItsErrorThenCloses()
+        {
+            Assert.NotNull(Environment.GetEnvironmentVariable("DISPLAY"));
+            string url = "http://127.0.0.1:" + freePort() + "/";
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            server.BeginGetContext(ar => { HttpListenerContext c = server.EndGetContext(ar); c.Response.StatusCode = 404; c.Response.Close(); }, null);
+            string shown = null;
+            Thread ui = new Thread(() => {
+                Download download = new Download(url + "file.pdf", Path.Combine(Path.GetTempPath(), "pdfmm-download-" + Guid.NewGuid().ToString("N")), "Downloading");
+                // the error's message box is closed as soon as it shows
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer() { Interval = 100 };
+                timer.Tick += (s, e) => {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != download).ToList()) { shown = box.Text; box.Close(); }
+                };
+                timer.Start();
+                download.ShowDialog();
+            }) { IsBackground = true };
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            try
+            {
+                Assert.True(ui.Join(30000), "the dialog stayed open");
+                Assert.Equal("pdfMachine merge error", shown);
+            }
+            finally
+            {
+                server.Close();
             }
         }
     }

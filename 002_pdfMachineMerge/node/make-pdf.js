@@ -98,7 +98,8 @@ function pageWanted(which, index, count) {
 }
 
 // draws the stationery's first page and moves that drawing to the front of the page's
-// content, so the printed page lies on top of it
+// content, so the printed page lies on top of it; pdf-lib draws every layer of a page into
+// the one stream of its own that it added at the page's first drawing
 async function layStationery(pdf, stationeryBytes, which) {
 	const [background] = await pdf.embedPdf(stationeryBytes, [0]);
 	const pages = pdf.getPages();
@@ -106,8 +107,8 @@ async function layStationery(pdf, stationeryBytes, which) {
 		if (!pageWanted(which, index, pages.length)) return;
 		page.drawPage(background, { x: 0, y: 0, width: page.getWidth(), height: page.getHeight() });
 		const contents = page.node.Contents();
-		const drawn = contents.get(contents.size() - 1);
-		contents.remove(contents.size() - 1);
+		const drawn = page.contentStreamRef;
+		contents.remove(contents.indexOf(drawn));
 		contents.insert(0, drawn);
 	});
 }

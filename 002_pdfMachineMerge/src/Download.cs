@@ -60,11 +60,7 @@ namespace pdfMachineMerge
             {
                 MessageBox.Show("Error downloading: [" + url + "]. " + e.Error.ToString(), "pdfMachine merge error");
             }
-            else
-            {
-                // Only a completion without an error closes the window.
-                this.Close();
-            }
+            this.Close();
         }
 
         protected override void Dispose(bool disposing)

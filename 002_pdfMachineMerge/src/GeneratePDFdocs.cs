@@ -7,7 +7,6 @@ namespace pdfMachineMerge
     {
         public static void generate(Merge merge, GeneratedDoc gd, string destDir) {
             var attach = gd.attach;
-            String ext = Extension.getExtension(attach.templateFile);
 
             // ok now load in this file and send it back as a doc...
             string rawPDFtemplate = attach.templateFile;
@@ -16,7 +15,7 @@ namespace pdfMachineMerge
                 rawPDFtemplate = TelvotroLiquid.run(gd.ge.getLiquidVars(gd.rowStart, gd.rowEnd), attach.templateFile, "\n", false, "");
             }
             rawPDFtemplate = Merge.sanitizeFileName(rawPDFtemplate);
-            if (rawPDFtemplate.IndexOf(".pdf") == -1)
+            if (!Extension.isPDFDoc(rawPDFtemplate))
             {
                 rawPDFtemplate += ".pdf";
             }
@@ -25,7 +24,7 @@ namespace pdfMachineMerge
             {
                 throw new Exception(LANG.t("The PDF file could not be found") + rawPDFtemplate);
             }
-            var docPath = Merge.pdfFilesDir + @"\" + gd.baseName + ext;
+            var docPath = gd.pdfFilePath;
             System.IO.File.Delete(docPath);
             try
             {

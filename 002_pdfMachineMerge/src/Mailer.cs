@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -221,6 +222,18 @@ namespace mailer {
             return SecureSocketOptions.Auto;
         }
 
+        /// <summary>
+        /// A blank entry, which the merge leaves where a list ends in a separator or holds two in a
+        /// row, adds no address.
+        /// </summary>
+        static void addAddresses(InternetAddressList list, List<string> addresses) {
+            foreach (string a in addresses) {
+                if (!String.IsNullOrWhiteSpace(a)) {
+                    list.AddRange(InternetAddressList.Parse(a));
+                }
+            }
+        }
+
         static MimeMessage makeMessage(EmailParms parms) {
             MimeMessage message = new MimeMessage();
             if (!String.IsNullOrWhiteSpace(parms.smtpFromAddress)) {
@@ -233,15 +246,9 @@ namespace mailer {
             if (!String.IsNullOrWhiteSpace(parms.replyToAddress)) {
                 message.ReplyTo.AddRange(InternetAddressList.Parse(parms.replyToAddress));
             }
-            foreach (string a in parms.toAddressList) {
-                message.To.AddRange(InternetAddressList.Parse(a));
-            }
-            foreach (string a in parms.ccAddressList) {
-                message.Cc.AddRange(InternetAddressList.Parse(a));
-            }
-            foreach (string a in parms.bccAddressList) {
-                message.Bcc.AddRange(InternetAddressList.Parse(a));
-            }
+            addAddresses(message.To, parms.toAddressList);
+            addAddresses(message.Cc, parms.ccAddressList);
+            addAddresses(message.Bcc, parms.bccAddressList);
             message.Subject = parms.subject ?? "";
 
             string unsubscribe = "";

@@ -65,21 +65,28 @@ namespace pdfMachineMerge
                 mergeStatus.logStep("merge", generatedEmails.Count + " emails from " + (grid.cols.Count > 0 ? grid.cols[0].rows.Count : 0) + " rows");
 
                 makeDocs();
-                if (!mergeStatus.cancel) saveFiles();
 
                 if (!mergeStatus.cancel && mergeRun.sendMode != Config.sendMode_fileMode)
                 {
                     SendAccount sa = config.getSendAccount(et.sendAccountName);
                     if (sa != null) useAccountSettings(sa.emailParms, et.emailParms);
                     SendMergeEmails sme = new SendMergeEmails(this, et, sa);
-                    foreach (GeneratedEmail ge in generatedEmails) sme.validate(ge);
-                    foreach (GeneratedEmail ge in generatedEmails)
+                    try
                     {
-                        if (mergeStatus.cancel) break;
-                        sme.send(ge);
+                        foreach (GeneratedEmail ge in generatedEmails) sme.validate(ge);
+                        foreach (GeneratedEmail ge in generatedEmails)
+                        {
+                            if (mergeStatus.cancel) break;
+                            sme.send(ge);
+                        }
                     }
-                    sme.finishSending();
+                    finally
+                    {
+                        sme.finishSending();
+                    }
                 }
+                // After sending, so the folder gets the documents as they were attached.
+                if (!mergeStatus.cancel) saveFiles();
                 mergeStatus.updateStatus(mergeStatus.cancel ? "stateCancelled" : "stateComplete", "");
             }
             catch (Exception e)
@@ -194,8 +201,9 @@ namespace pdfMachineMerge
                     }
 
                     SecurityAndStamp.saveStamp(ge, gd);
-                    // Appended rows are secured once combined, in SendMergeEmails.
-                    if (ge.rowsToEmailsMethod == "each_row_appends_attachment" && ge.docs.Count > 1)
+                    // Appended rows are secured once combined, in SendMergeEmails, which file mode
+                    // does not run.
+                    if (ge.rowsToEmailsMethod == "each_row_appends_attachment" && ge.docs.Count > 1 && mergeRun.sendMode != Config.sendMode_fileMode)
                         SecurityAndStamp.setStamp(ge, gd);
                     else
                         SecurityAndStamp.setSecurityAndStamp(ge, gd);
