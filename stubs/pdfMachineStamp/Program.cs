@@ -108,11 +108,14 @@ namespace pdfMachineStamp
                 if (pageNum > 0 && i != pageNum - 1) continue;
                 PdfPage page = doc.Pages[i];
                 // Appending wraps the page's first and last content streams in q/Q; pdf-lib shares
-                // its wrapper streams between pages, so the page first gets one stream of its own.
-                PdfContent own = page.Contents.CreateSingleContent();
-                doc.Internals.AddObject(own);
-                page.Contents.Elements.Clear();
-                page.Contents.Elements.Add(own.Reference);
+                // its wrapper streams between pages, so such a page first gets one stream of its own.
+                if (page.Contents.Elements.Count > 1)
+                {
+                    PdfContent own = page.Contents.CreateSingleContent();
+                    doc.Internals.AddObject(own);
+                    page.Contents.Elements.Clear();
+                    page.Contents.Elements.Add(own.Reference);
+                }
                 using (XGraphics g = XGraphics.FromPdfPage(page, XGraphicsPdfPageOptions.Append))
                 {
                     XSize size = g.MeasureString(text, font);
