@@ -70,9 +70,7 @@ namespace pdfMachineMerge.Tests
             string home = TestEnv.newDataDir(Config.sendMode_liveMode);
             Program.exePath = Path.Combine(TestEnv.programDir, "..", "..", "..", "stubs", "chrome-launcher");
             File.WriteAllText(Path.Combine(home, "contract.html"), "<p>Contract</p><p>{{ email | sign_here: Name }}</p>");
-            Config config = (Config)Serializer.deSerialize(File.ReadAllText(Program.getDataDir() + "config.json"));
-            config.sendAccounts.Add(new SendAccount() { name = "acct", emailParms = new mailer.EmailParms() { sendMethod = mailer.EmailSendMethod.EMAIL_SEND_METHOD_OUTLOOK } });
-            Program.saveConfig(config);
+            TestEnv.setConfig(c => c.sendAccounts.Add(new SendAccount() { name = "acct", emailParms = new mailer.EmailParms() { sendMethod = mailer.EmailSendMethod.EMAIL_SEND_METHOD_OUTLOOK } }));
             EmailTemplate et = invoiceProfile(home, "<p>Please sign:</p>{% sign_here_list %}", new PdfAttach() { templateFile = Path.Combine(home, "contract.html"), pdfAttachmentName = "contract {{Name}}" });
             et.sendAccountName = "acct";
             Program.saveEmailTemplate(et);
@@ -89,8 +87,7 @@ namespace pdfMachineMerge.Tests
             Assert.Equal("stateError", status.state);
             Assert.Contains("no {% sign_here_list %} tag", status.message);
 
-            config.sendModeSetting = Config.sendMode_dontSend;
-            Program.saveConfig(config);
+            TestEnv.setConfig(c => c.sendModeSetting = Config.sendMode_dontSend);
             Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
             Assert.Equal("contract Ann.pdf", MimeMessage.Load(Directory.GetFiles(Program.getDataDir() + "emails", "*.eml").Single()).Attachments.Single().ContentDisposition.FileName);
         }

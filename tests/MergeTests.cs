@@ -95,10 +95,10 @@ namespace pdfMachineMerge.Tests
         {
             string home = TestEnv.newDataDir();
             TestEnv.makeCsv(home, "p0,p1,p2,p3");
-            Config config = (Config)Serializer.deSerialize(File.ReadAllText(Program.getDataDir() + "config.json"));
-            config.sendModeSetting = Config.sendMode_sendAllEmailsTo;
-            config.testModeNumberToSend = "All selected emails";
-            Program.saveConfig(config);
+            TestEnv.setConfig(c => {
+                c.sendModeSetting = Config.sendMode_sendAllEmailsTo;
+                c.testModeNumberToSend = "All selected emails";
+            });
             EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "data.csv"), "x");
             et.selectedRows.AddRange(new[] { 1, 3 });
             Program.saveEmailTemplate(et);

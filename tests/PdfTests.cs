@@ -112,10 +112,10 @@ namespace pdfMachineMerge.Tests
         {
             string home = TestEnv.newDataDir();
             string saveDir = Path.Combine(home, "saved");
-            Config config = (Config)Serializer.deSerialize(File.ReadAllText(Program.getDataDir() + "config.json"));
-            config.saveToFolder = true;
-            config.saveDir = saveDir.Replace('/', '\\'); // a rooted Windows path, as Program.makeDir asks
-            Program.saveConfig(config);
+            TestEnv.setConfig(c => {
+                c.saveToFolder = true;
+                c.saveDir = saveDir.Replace('/', '\\'); // a rooted Windows path, as Program.makeDir asks
+            });
             PdfAttach pa = new PdfAttach() { templateFile = TestEnv.makePdf(home, 1), pdfAttachmentName = "doc" };
             pa.ss.enable = true;
             pa.ss.openPassword = "pw{{ID}}";
@@ -135,8 +135,7 @@ namespace pdfMachineMerge.Tests
             Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(saveDir, "doc.pdf")));
 
             Directory.Delete(saveDir, true);
-            config.sendModeSetting = Config.sendMode_fileMode;
-            Program.saveConfig(config);
+            TestEnv.setConfig(c => c.sendModeSetting = Config.sendMode_fileMode);
             Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
 
             string second = Path.Combine(saveDir, "doc1.pdf");

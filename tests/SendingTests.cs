@@ -62,23 +62,11 @@ namespace pdfMachineMerge.Tests
             string home = TestEnv.newDataDir(Config.sendMode_liveMode), pdf = TestEnv.makePdf(home, 1);
             File.WriteAllText(Path.Combine(home, "d.csv"), "ID,name,email,email2\n1,Ann,ann@example.com,\n2,Bob,bob@example.com,bob2@example.com\n");
             sa.name = "acct";
-            setConfig(c => c.sendAccounts.Add(sa));
+            TestEnv.setConfig(c => c.sendAccounts.Add(sa));
             EmailTemplate et = TestEnv.saveProfile(Path.Combine(home, "d.csv"), "Dear {{name}}", new PdfAttach() { templateFile = pdf, pdfAttachmentName = "doc {{ID}}" });
             et.sendAccountName = "acct";
             Program.saveEmailTemplate(et);
             return et;
-        }
-
-        static Config loadConfig()
-        {
-            return (Config)Serializer.deSerialize(File.ReadAllText(Program.getDataDir() + "config.json"));
-        }
-
-        static void setConfig(Action<Config> change)
-        {
-            Config config = loadConfig();
-            change(config);
-            Program.saveConfig(config);
         }
 
         static SendAccount account(EmailSendMethod method, int port = 0)
@@ -106,7 +94,7 @@ namespace pdfMachineMerge.Tests
                 Assert.Matches("^Dear Bob\\s+.* merge by ", m.TextBody);
                 Assert.Contains("PLAIN", sink.auths[0]);
 
-                setConfig(c => c.sendModeSetting = Config.sendMode_sendAllEmailsTo);
+                TestEnv.setConfig(c => c.sendModeSetting = Config.sendMode_sendAllEmailsTo);
                 sink.rcpts.Clear();
                 Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
                 Assert.Equal(new[] { "test@example.com", "test@example.com" }, sink.rcpts);
@@ -116,11 +104,11 @@ namespace pdfMachineMerge.Tests
                 File.WriteAllText(et.dataSourceFile, "ID,name,email,email2\n1,Ann,ann@example.com,\n2,Bob,,\n");
                 et.emailParms.toAddress = "{{email}}";
                 Program.saveEmailTemplate(et);
-                setConfig(c => c.sendModeSetting = Config.sendMode_liveMode);
+                TestEnv.setConfig(c => c.sendModeSetting = Config.sendMode_liveMode);
                 Assert.Equal("stateError", TestEnv.runMerge(new WebApp(), et.id).state);
                 using (SmtpSink other = new SmtpSink())
                 {
-                    setConfig(c => c.getSendAccount("acct").emailParms.smtpHostPort = "127.0.0.1:" + other.port);
+                    TestEnv.setConfig(c => c.getSendAccount("acct").emailParms.smtpHostPort = "127.0.0.1:" + other.port);
                     TestEnv.runMerge(new WebApp(), et.id);
                     Assert.Equal(new[] { "ann@example.com" }, other.rcpts);
                 }
@@ -148,7 +136,7 @@ namespace pdfMachineMerge.Tests
                 sa.emailParms.tokenExpires = TimeUtil.getMilliSecsSinceJavscriptEpoch() - 1000;
                 Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), profile(sa).id).state);
 
-                EmailParms p = loadConfig().getSendAccount("acct").emailParms;
+                EmailParms p = TestEnv.loadConfig().getSendAccount("acct").emailParms;
                 Assert.True(p.tokenExpires > TimeUtil.getMilliSecsSinceJavscriptEpoch());
                 Assert.Contains("auth=Bearer " + p.accessToken + "\u0001", Encoding.ASCII.GetString(Convert.FromBase64String(sink.auths.Single().Split(' ')[2])));
                 Assert.Equal(2, sink.messages.Count);
@@ -162,7 +150,7 @@ namespace pdfMachineMerge.Tests
             Assert.Equal("stateComplete", TestEnv.runMerge(new WebApp(), et.id).state);
             Assert.Equal(new[] { "Hello Ann", "Hello Bob" }, saved("outlook/Outbox").Select(m => m.Subject));
 
-            setConfig(c => c.getSendAccount("acct").emailParms.sendMethod = EMAIL_SEND_METHOD_GMAIL);
+            TestEnv.setConfig(c => c.getSendAccount("acct").emailParms.sendMethod = EMAIL_SEND_METHOD_GMAIL);
             string big = Program.getDataDir() + "big.pdf";
             using (FileStream fs = File.Create(big)) fs.SetLength(20 * 1024 * 1024);
             et.emailParms.attachedFiles = new List<string> { big };

@@ -53,6 +53,18 @@ namespace pdfMachineMerge.Tests
             return Path.Combine(home, "template.pdf");
         }
 
+        public static Config loadConfig()
+        {
+            return (Config)Serializer.deSerialize(File.ReadAllText(Program.getDataDir() + "config.json"));
+        }
+
+        public static void setConfig(Action<Config> change)
+        {
+            Config config = loadConfig();
+            change(config);
+            Program.saveConfig(config);
+        }
+
         public static EmailTemplate saveProfile(string dataSource, string body, params PdfAttach[] attachments)
         {
             EmailTemplate et = new EmailTemplate() { id = Guid.NewGuid().ToString(), name = "test", dataSourceFile = dataSource, dataSheet = "" };
