@@ -18,12 +18,12 @@ internal partial class Module1 {
 		// it.
 		self->m_capacity = newCapacity;
 		void* grown = realloc(self->m_sz, (uint)newCapacity);
-		self->m_sz = (sbyte*)grown;
 		if (grown != null) {
+			self->m_sz = (sbyte*)grown;
 			return true;
 		}
-		// After a failed realloc the data pointer is null, so size must go to zero as well or
-		// later writes would index through null.
+		// A failed realloc leaves the old block in place and still owned by m_sz; the buffer is
+		// emptied all the same.
 		self->m_size = 0;
 		self->m_capacity = 0;
 		return false;

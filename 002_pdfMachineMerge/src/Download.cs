@@ -56,6 +56,7 @@ namespace pdfMachineMerge
 
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Error != null)
             {
                 MessageBox.Show("Error downloading: [" + url + "]. " + e.Error.ToString(), "pdfMachine merge error");

@@ -181,7 +181,7 @@ namespace pdfMachineMerge
                 {
                     throw new Exception(LANG.t("no profile file found in zip"));
                 }
-                string pn = templateFile.Substring(12); // "--template--" look for --data-- to strip that off end too
+                string pn = Path.GetFileName(templateFile.Substring(12).Replace('\\', '/')); // "--template--" look for --data-- to strip that off end too; the name part only, so paths made from it stay in the data folders
                 int dx = pn.IndexOf("---");
                 pn = pn.Substring(0, dx == -1 ? pn.Length - 5 : dx); // now pn is profile name
                 if (String.IsNullOrEmpty(pn))
@@ -219,7 +219,7 @@ namespace pdfMachineMerge
                 var dataSourcesFile = flList.Find(f => f.StartsWith("--data--"));
                 if (!String.IsNullOrEmpty(dataSourcesFile))
                 {
-                    string dfFn = ifDir + dataSourcesFile.Substring(8);
+                    string dfFn = ifDir + Path.GetFileName(dataSourcesFile.Substring(8).Replace('\\', '/'));
                     save(z, dataSourcesFile, dfFn);
 
                     profile.dataSourceFile = dfFn;
@@ -239,13 +239,13 @@ namespace pdfMachineMerge
                             int ix = v.IndexOf("--", xi);
                             if (ix > 11 + 1) { xi = 11 + 1; pdfaIndex = Int32.Parse(v.Substring(xi, ix - xi)); }
                         }
-                        string xfn = v.Substring(xi);
+                        string xfn = Path.GetFileName(v.Substring(xi).Replace('\\', '/')); // only the name part, so the file stays in ifDir
 
                         string destFn = ifDir + xfn;
                         save(z, v, destFn);
 
                         // in the profile, we have pdfAttachments - this tells us which file goes where
-                        var pdfa = profile.pdfAttachments.Find(s => s.templateFile.EndsWith(xfn));
+                        var pdfa = profile.pdfAttachments.Find(s => s.templateFile != null && s.templateFile.EndsWith(xfn));
                         if (pdfaIndex != -1 && pdfaIndex < profile.pdfAttachments.Count)
                         {
                             pdfa = profile.pdfAttachments[pdfaIndex];
@@ -300,7 +300,7 @@ namespace pdfMachineMerge
                             int ix = v.IndexOf("--", xi);
                             if (ix > 11) { xi = 11; ai = Int32.Parse(v.Substring(xi, ix - xi)); }
                         }
-                        string xfn = v.Substring(xi);
+                        string xfn = Path.GetFileName(v.Substring(xi).Replace('\\', '/')); // only the name part, so the file stays in ifDir
 
                         string destFn = ifDir + xfn;
                         save(z, v, destFn);

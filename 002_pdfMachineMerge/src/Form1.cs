@@ -28,7 +28,7 @@ namespace pdfMachineMerge
 
         private async void Wait(string url)
         {
-            var opts = new CoreWebView2EnvironmentOptions("--disable-web-security");
+            var opts = new CoreWebView2EnvironmentOptions();
             var env = await CoreWebView2Environment.CreateAsync(null, null, opts);
             await webView21.EnsureCoreWebView2Async(env);
             webView21.CoreWebView2.Navigate(url);

@@ -54,7 +54,7 @@ namespace pdfMachineMerge
                 baseName = System.IO.Path.GetFileName(inputName);
             }
             baseName = Merge.sanitizeFileName(baseName);
-            int indx = baseName.IndexOf(".pdf"); // strip off the old extension before adding the new one (below)
+            int indx = Extension.isPDFDoc(baseName) ? baseName.Length - 4 : -1; // strip off the old extension before adding the new one (below)
             if (indx != -1)
             {
                 baseName = baseName.Substring(0, indx);

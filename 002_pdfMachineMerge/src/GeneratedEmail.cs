@@ -72,7 +72,7 @@ namespace pdfMachineMerge
                     }
                     catch (ArgumentException dup)
                     {
-                        if (dup.Message.CompareTo("An item with the same key has already been added.") == 0)
+                        if (_row_data.ContainsKey(colNames[j].ToLower()))
                         {
                             if (dupmsg.Length == 0)
                                 dupmsg = "The column headers of the data source have duplicates. They must be unique. Columns: '" + colNames[j] + "'";

@@ -81,8 +81,8 @@ namespace pdfMachineMerge
 					catch (COMException ex)
 					{
 						// These two COM codes are the ones treated as "Excel busy" and worth a
-						// retry.
-						if (ex.ErrorCode == -2147417846 || ex.ErrorCode == -2147417847)
+						// retry; the fifth busy is thrown, so it is not taken for a workbook without sheets.
+						if ((ex.ErrorCode == -2147417846 || ex.ErrorCode == -2147417847) && i < 4)
 						{
 							LogManager.GetLogger("merge").Info("Error opening data source : Excel busy - trying again");
 							System.Threading.Thread.Sleep(1000);
@@ -379,8 +379,8 @@ namespace pdfMachineMerge
 		{
 			// if this is a google sheet, we first download it into a temporary local file
 			string destFile = null;
-			// Only row 1 of the online sheet is fetched. The encoding stays the system default
-			// here, unlike the UTF-8 used by load.
+			string encoding = "";
+			// Only row 1 of the online sheet is fetched, as UTF-8, as in load.
 			if (filename.StartsWith("sheet:"))
 			{
 				string sheetId = filename.Substring(6, filename.IndexOf(',') - 6);
@@ -389,6 +389,7 @@ namespace pdfMachineMerge
 				if (!res.StartsWith("success"))
 					throw new Exception(res);
 				filename = destFile;
+				encoding = "utf-8";
 			}
 
 			string ext = Path.GetExtension(filename).ToLower();
@@ -404,7 +405,7 @@ namespace pdfMachineMerge
 					try
 					{
 						// maxRows 1 means the header only, so no data rows are read.
-						loadCSV(filename, 1, "");
+						loadCSV(filename, 1, encoding);
 					}
 					catch (Exception ex)
 					{

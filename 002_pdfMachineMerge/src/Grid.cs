@@ -31,6 +31,7 @@ namespace pdfMachineMerge
     {
         [DataMember()]
         public string oldName;
+        [DataMember()]
         public string NewName;
         public changedColumnName(string o, string n)
         {

@@ -73,15 +73,15 @@ namespace pdfMachineMerge
 					// A lambda is used so that "$" in the data is not read as a substitution
 					// pattern. The IgnoreCase matching differs from the case-sensitive IndexOf
 					// test above.
-					newHtml = Regex.Replace(newHtml, json_here, match => strjson, RegexOptions.IgnoreCase);
+					newHtml = Regex.Replace(newHtml, json_here, match => "{% raw %}" + strjson + "{% endraw %}", RegexOptions.IgnoreCase);
 				}
 			}
 			
 			// Render it
 			newHtml = TelvotroLiquid.run(ge.getLiquidVars(gd.rowStart, gd.rowEnd), newHtml, "\n", true, "");
 
-			// Liquid runs after the JSON insert, so Liquid tags inside the data values are also
-			// rendered.
+			// Liquid runs after the JSON insert; the inserted JSON is raw, so Liquid tags inside the
+			// data values are not rendered.
 			File.WriteAllText(gd.docPath, newHtml, Encoding.UTF8);
 			
 		}

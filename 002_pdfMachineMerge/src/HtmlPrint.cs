@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace pdfMachineMerge
 {
@@ -81,8 +82,8 @@ namespace pdfMachineMerge
 			string output = "";
 
 			string line;
-			// Stdout is read to the end before stderr; a child that fills the stderr pipe first
-			// could block both sides.
+			// Stderr is read alongside, so a child that fills the stderr pipe does not block.
+			Task<string> errorRead = proc.StandardError.ReadToEndAsync();
 			while (proc.StandardOutput.EndOfStream == false)
 			{
 				line = proc.StandardOutput.ReadLine();
@@ -90,12 +91,7 @@ namespace pdfMachineMerge
 			}
 
 			// Get the standard error output
-			string error = "";
-			while (proc.StandardError.EndOfStream == false)
-			{
-				line = proc.StandardError.ReadLine();
-				error += line;
-			}
+			string error = errorRead.Result;
 
 			string outlower = output.ToLower();
 			string errorlower = error.ToLower();

@@ -54,6 +54,7 @@ namespace pdfMachineMerge
             q = new ConcurrentQueue<T>();
             Thread t = new Thread(() => threadFunc());
             threadId = t.ManagedThreadId;
+            running = true; // before the thread starts, so a clear() right after start() is not undone
             t.Start();
         }
 
@@ -75,7 +76,6 @@ namespace pdfMachineMerge
 
         void threadFunc()
         {
-            running = true;
             while (running || q.Count > 0)
             {
                 if (pause)
@@ -100,7 +100,7 @@ namespace pdfMachineMerge
                 catch (Exception ex)
                 {
                     log.Error(ex);
-                    return;
+                    break; // cleanup still runs and done is set, so clear() does not wait forever
                 }
             }
 

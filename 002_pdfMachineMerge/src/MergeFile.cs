@@ -11,8 +11,9 @@ namespace pdfMachineMerge {
 			}
 
 
+			// the name part only, so a request cannot reach files outside the merge folder
 			string path = Merge.mergeFilesDir + "\\" + 
-				context.Request.Uri.LocalPath.Substring("/mergeFiles/".Length);
+				System.IO.Path.GetFileName(context.Request.Uri.LocalPath.Substring("/mergeFiles/".Length).Replace('\\', '/'));
 
 			return WebServer.returnFile(context, path);
 		}

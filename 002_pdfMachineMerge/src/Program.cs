@@ -604,9 +604,14 @@ namespace pdfMachineMerge {
             // Execute the IsWow64Process2 Win32 API function. This Win32
             // API function determines whether a specified process is running
             // under WOW64 on an ARM64 machine.
-            ushort isWow64, isNative;
-            bool bres = IsWow64Process2(
-                Process.GetCurrentProcess().Handle, out isWow64, out isNative);
+            ushort isWow64 = 0, isNative = 0;
+            bool bres = false;
+            try {
+                bres = IsWow64Process2(
+                    Process.GetCurrentProcess().Handle, out isWow64, out isNative);
+            } catch (EntryPointNotFoundException) {
+                // Windows before 10 version 1709 lacks the function; no ARM64 host is that old.
+            }
 
             // Startup is refused only when the call succeeds and reports an ARM64 host.
             if (bres && isNative == IMAGE_FILE_MACHINE_ARM64) {

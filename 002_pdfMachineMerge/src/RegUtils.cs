@@ -73,6 +73,9 @@ namespace pdfMachineMerge {
 
         public static String examineRegForPrintResult() {
             RegistryKey key = RegUtils.openPdfMachineRegKey();
+            if (key == null) {
+                return ""; // no per-printer key, so no message
+            }
             String msg = (String)key.GetValue("lastMsg", "");
             key.Close();
             return msg;
@@ -85,7 +88,7 @@ namespace pdfMachineMerge {
         public static bool usePdfmachineToGeneratePDF() {
             bool usePdfmachine = false;
             try {
-                RegistryKey key = openPdfMachineRegKey();
+                using (RegistryKey key = openPdfMachineRegKey())
                 if (key != null) {
                     usePdfmachine = (int)key.GetValue("office_generate_merge_docs_using_pdfmachine", 0) == 1;
                     if (usePdfmachine) {

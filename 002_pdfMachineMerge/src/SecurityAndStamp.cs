@@ -199,14 +199,14 @@ namespace pdfMachineMerge {
             proc.StartInfo.CreateNoWindow = true;
             proc.StartInfo.RedirectStandardOutput = true;
             proc.StartInfo.UseShellExecute = false;
-            try {
+            using (proc) try {
                 proc.Start();
                 output = proc.StandardOutput.ReadToEnd();
                 proc.WaitForExit();
             } catch (Exception e) {
-                // -2147467259 is the HRESULT a Win32Exception carries when the executable cannot
-                // be started, reported here as a missing install.
-                if ((e is Win32Exception) && (((Win32Exception)e).ErrorCode == -2147467259)) {
+                // Win32 error 2 (file not found) when the executable is missing, reported here as a
+                // missing install.
+                if ((e is Win32Exception) && (((Win32Exception)e).NativeErrorCode == 2)) {
                     output = "Reinstallation required: " + proc.StartInfo.FileName + " not found";
                 } else {
                     output = "Exception : " + e.Message;

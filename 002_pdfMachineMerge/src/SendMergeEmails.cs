@@ -273,6 +273,7 @@ namespace pdfMachineMerge {
 
                 log.Error("Could not attach file. File \"" + e.FileName + "\" not found. note: Lists of Attachments should have the | symbol used as a separator.");
                 log.Info(e.ToString() + " problem row: " + merge.grid.ToString(ge.rowEnd));
+                merge.mergeStatus.logSentEmail(emailParms, ge, "Could not attach file. File \"" + e.FileName + "\" not found.");
 
             } catch (Exception e) {
 

@@ -23,7 +23,7 @@ namespace pdfMachineMerge {
 					default: logger.Info(message, ex); break;
 				}
 			};
-			server = new WebSocketServer("ws://0.0.0.0:8181");
+			server = new WebSocketServer("ws://127.0.0.1:8181");
 			server.RestartAfterListenError = true;
 			server.Start(socket => {
 				sock = socket;

@@ -36,7 +36,7 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2EnvironmentOptions
     {
-        public CoreWebView2EnvironmentOptions(string additionalBrowserArguments) { }
+        public CoreWebView2EnvironmentOptions(string additionalBrowserArguments = null) { }
     }
 
     public class CoreWebView2Environment
