@@ -54,10 +54,9 @@ namespace pdfMachineMerge
                 baseName = System.IO.Path.GetFileName(inputName);
             }
             baseName = Merge.sanitizeFileName(baseName);
-            int indx = Extension.isPDFDoc(baseName) ? baseName.Length - 4 : -1; // strip off the old extension before adding the new one (below)
-            if (indx != -1)
+            if (Extension.isPDFDoc(baseName)) // strip off the old extension before adding the new one (below)
             {
-                baseName = baseName.Substring(0, indx);
+                baseName = baseName.Substring(0, baseName.Length - ".pdf".Length);
             }
 
             if (baseName.Length == 0)
