@@ -13,7 +13,7 @@ namespace pdfMachineMerge.Tests
     /// </summary>
     static class TestEnv
     {
-        public static readonly string programDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "002_pdfMachineMerge", "bin", "Debug"));
+        public static readonly string programDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "pdfMachineMerge", "bin", "Debug"));
 
         /// <summary>
         /// Points the program's data folder (and Mono's registry, through HOME) at a new temp
