@@ -201,15 +201,6 @@ namespace pdfMachineMerge {
                         dirty = true;
                     }
 
-                    if (!string.IsNullOrEmpty(et.emailParms.body)) {
-                        int i = file.IndexOf("---");
-                        if (!File.Exists(file.Substring(0, i) + ".html")) {
-                            saveEmailBody(et.id, et.emailParms.body);
-                        }
-                        et.emailParms.body = "";
-                        dirty = true;
-                    }
-
                     // A password field name becomes a Liquid output tag in the password itself,
                     // e.g. field "Pwd" gives "{{Pwd}}"; the field name is then cleared.
                     foreach (PdfAttach pa in et.pdfAttachments) {
@@ -283,17 +274,17 @@ namespace pdfMachineMerge {
         /// </summary>
         private static bool checkNewBuild() {
             // check the build number against the registry. if they are different, then backup the files
-            RegistryKey oldRegKey = Registry.LocalMachine;
-            String oldRegPath = "Software\\pdfMachineMerge\\";
-            oldRegKey = oldRegKey.OpenSubKey(oldRegPath);
-            object oldVersion;
-            if (oldRegKey == null) {
-                oldVersion = Program.getVersion();
+            RegistryKey machineRegKey = Registry.LocalMachine;
+            String machineRegPath = "Software\\pdfMachineMerge\\";
+            machineRegKey = machineRegKey.OpenSubKey(machineRegPath);
+            object installedVersion;
+            if (machineRegKey == null) {
+                installedVersion = Program.getVersion();
             }
             else {
-                oldVersion = oldRegKey.GetValue("Build");
-                if (oldVersion == null) {
-                    oldVersion = Program.getVersion();
+                installedVersion = machineRegKey.GetValue("Build");
+                if (installedVersion == null) {
+                    installedVersion = Program.getVersion();
                 }
             }
             RegistryKey regKey = Registry.CurrentUser;
@@ -303,27 +294,27 @@ namespace pdfMachineMerge {
             if (regKey == null) {
                 return true;
             }
-            object intentVersion = regKey.GetValue("Build");
-            if (intentVersion == null) {
+            object recordedVersion = regKey.GetValue("Build");
+            if (recordedVersion == null) {
                 return true;
             }
 
-            string[] oldVersionTokens = oldVersion.ToString().Split('.');
-            string[] currentVersionTokens = intentVersion.ToString().Split('.');
+            string[] installedVersionTokens = installedVersion.ToString().Split('.');
+            string[] recordedVersionTokens = recordedVersion.ToString().Split('.');
 
             // If the component counts differ, only the count decides.
-            if (currentVersionTokens.Length > oldVersionTokens.Length) {
+            if (recordedVersionTokens.Length > installedVersionTokens.Length) {
                 return false;
             }
-            if (currentVersionTokens.Length < oldVersionTokens.Length) {
+            if (recordedVersionTokens.Length < installedVersionTokens.Length) {
                 return true;
             }
-            for (int i = 0; i < currentVersionTokens.Length; i++) {
+            for (int i = 0; i < recordedVersionTokens.Length; i++) {
                 try {
-                    int cur = int.Parse(oldVersionTokens[i]);
-                    int intent = int.Parse(currentVersionTokens[i]);
-                    if (cur == intent) { continue; }
-                    return cur > intent;
+                    int installed = int.Parse(installedVersionTokens[i]);
+                    int recorded = int.Parse(recordedVersionTokens[i]);
+                    if (installed == recorded) { continue; }
+                    return installed > recorded;
                 }
                 catch (FormatException) {
                     // A non-numeric component counts as a new build.
@@ -340,16 +331,16 @@ namespace pdfMachineMerge {
         /// </summary>
         private static void updateBuild() {
             // check the build number against the registry. if they are different, then backup the files
-            RegistryKey oldRegKey = Registry.LocalMachine;
-            String oldRegPath = "Software\\pdfMachineMerge\\";
-            oldRegKey = oldRegKey.OpenSubKey(oldRegPath);
-            object oldVersion;
-            if (oldRegKey == null) {
-                oldVersion = Program.getVersion();
+            RegistryKey machineRegKey = Registry.LocalMachine;
+            String machineRegPath = "Software\\pdfMachineMerge\\";
+            machineRegKey = machineRegKey.OpenSubKey(machineRegPath);
+            object installedVersion;
+            if (machineRegKey == null) {
+                installedVersion = Program.getVersion();
             } else {
-                oldVersion = oldRegKey.GetValue("Build");
-                if (oldVersion == null) {
-                    oldVersion = Program.getVersion();
+                installedVersion = machineRegKey.GetValue("Build");
+                if (installedVersion == null) {
+                    installedVersion = Program.getVersion();
                 }
             }
             RegistryKey regKey = Registry.CurrentUser;
@@ -360,7 +351,7 @@ namespace pdfMachineMerge {
                 regKey = Registry.CurrentUser.CreateSubKey(regPath);
             }
 
-            regKey.SetValue("Build", oldVersion);
+            regKey.SetValue("Build", installedVersion);
         }
 
         /// <summary>
@@ -390,11 +381,11 @@ namespace pdfMachineMerge {
                     log.Error("Failed to backup the config file [" + configFilename + "]: " + e.ToString());
                 }
                 String backupDir = Program.getDataDir() + "merge-profiles-backup-" + tstamp;
-                String dataDir = Program.getDataDir() + "merge-profiles";
-                String[] filesnames = Directory.GetFiles(dataDir);
+                String profilesDir = Program.getDataDir() + "merge-profiles";
+                String[] fileNames = Directory.GetFiles(profilesDir);
                 // The backup folder is created only when there is at least one file to copy.
                 bool needToMake = true;
-                foreach (String name in filesnames) {
+                foreach (String name in fileNames) {
 
                     try {
                         if (needToMake) {
@@ -402,7 +393,7 @@ namespace pdfMachineMerge {
                         }
                         needToMake = false;
                         // Only top-level files are copied, not subfolders.
-                        File.Copy(name, name.Replace(dataDir, backupDir));
+                        File.Copy(name, name.Replace(profilesDir, backupDir));
                     }
                     catch (Exception e) {
                         log.Error("Failed to backup the merge profiles file [" + name + "]: " + e.ToString());
@@ -431,7 +422,7 @@ namespace pdfMachineMerge {
                 // Profiles still embedded in config.json get ids here, and saveConfig splits them
                 // into their own files before the conversion below reads that folder.
                 if (newBuild) {
-                    var result = MessageBox.Show("This version has different a data structure than 1.0.xxxx.xxxxx builds.  \n\nIf you wish to roll back to an earlier version at some point, you need to immediately backup the directory:\n\n" + getDataDir(), "pdfMachine merge - IMPORTANT UPGRADE NOTE");
+                    MessageBox.Show("This version has different a data structure than 1.0.xxxx.xxxxx builds.  \n\nIf you wish to roll back to an earlier version at some point, you need to immediately backup the directory:\n\n" + getDataDir(), "pdfMachine merge - IMPORTANT UPGRADE NOTE");
 
                 }
                 // give every email template an id
@@ -484,14 +475,13 @@ namespace pdfMachineMerge {
             String templateId = args[0];
             log.Info("Command line mode detected, template: " + templateId);
             WebApp wa = new WebApp();
-            string templateName = args[0];
-            if (getEmailTemplate(templateName) == null) {
+            if (getEmailTemplate(templateId) == null) {
                 String msg = "template '" + templateId + "' not found. ";
                 Console.WriteLine(msg);
                 log.Error(msg);
                 return;
             }
-            wa.startMerge(templateName, 0);
+            wa.startMerge(templateId, 0);
             MergeStatus status;
             // Polls every 500 ms with no timeout; any state other than the three terminal ones
             // keeps waiting.
@@ -604,17 +594,17 @@ namespace pdfMachineMerge {
             // Execute the IsWow64Process2 Win32 API function. This Win32
             // API function determines whether a specified process is running
             // under WOW64 on an ARM64 machine.
-            ushort isWow64 = 0, isNative = 0;
+            ushort processMachine = 0, nativeMachine = 0;
             bool bres = false;
             try {
                 bres = IsWow64Process2(
-                    Process.GetCurrentProcess().Handle, out isWow64, out isNative);
+                    Process.GetCurrentProcess().Handle, out processMachine, out nativeMachine);
             } catch (EntryPointNotFoundException) {
                 // Windows before 10 version 1709 lacks the function; no ARM64 host is that old.
             }
 
             // Startup is refused only when the call succeeds and reports an ARM64 host.
-            if (bres && isNative == IMAGE_FILE_MACHINE_ARM64) {
+            if (bres && nativeMachine == IMAGE_FILE_MACHINE_ARM64) {
                 MessageBox.Show("Sorry, pdfMachine merge is not ARM64 compatible", "Error - Processor Mismatch", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
@@ -653,18 +643,18 @@ namespace pdfMachineMerge {
             // The print-driver helper starts only when that mode is on and the helper is not
             // already running. The 64-bit spool folder is checked before the 32-bit one.
             if (RegUtils.usePdfmachineToGeneratePDF() && !Program.isProcessRunning("bgsmsnd")) {
-                String exeParentDir = "c:\\Windows\\System32\\spool\\drivers\\x64\\3\\bgsmsnd.exe";
-                if (!File.Exists(exeParentDir)) {
-                    exeParentDir = "c:\\Windows\\System32\\spool\\drivers\\W32X86\\3\\bgsmsnd.exe"; // will fail if not exist
+                String helperPath = "c:\\Windows\\System32\\spool\\drivers\\x64\\3\\bgsmsnd.exe";
+                if (!File.Exists(helperPath)) {
+                    helperPath = "c:\\Windows\\System32\\spool\\drivers\\W32X86\\3\\bgsmsnd.exe"; // will fail if not exist
                 }
-                if (!System.IO.File.Exists(exeParentDir)) {
+                if (!System.IO.File.Exists(helperPath)) {
                     log.Error("pdfMachine not installed, no bgsmsnd.exe found");
                     if (MessageBox.Show("It does not look like pdfMachine is installed.  Please download and install pdfMachine from https://www.vendor.example/download. Visit now?", "pdfMachine not installed", MessageBoxButtons.YesNo) == DialogResult.Yes) {
                         Process.Start("https://www.vendor.example/download");
                     }
                     return;
                 } else {
-                    Program.startProcessInBackground(exeParentDir, "");
+                    Program.startProcessInBackground(helperPath, "");
                 }
             }
 
@@ -821,9 +811,9 @@ namespace pdfMachineMerge {
             b[b.Length - 1] = 0;
             b[b.Length - 2] = 0;
             byte[] a = new byte[b.Length];
-            RC4 fff = new RC4();
-            fff.SetKey(thekey);
-            fff.ProcessBytes(b, 0, b.Length, a, 0);
+            RC4 rc4 = new RC4();
+            rc4.SetKey(thekey);
+            rc4.ProcessBytes(b, 0, b.Length, a, 0);
             return HexStr.encode(a);
         }
 
@@ -833,9 +823,9 @@ namespace pdfMachineMerge {
             byte[] b = HexStr.decode(str);
             byte[] a = new byte[b.Length];
 
-            RC4 fff = new RC4();
-            fff.SetKey(thekey);
-            fff.ProcessBytes(b, 0, b.Length, a, 0);
+            RC4 rc4 = new RC4();
+            rc4.SetKey(thekey);
+            rc4.ProcessBytes(b, 0, b.Length, a, 0);
             char[] caResult = System.Text.Encoding.Unicode.GetChars(a);
             // The trailing null character added by encrypt is dropped when present.
             String strResult = new String(caResult, 0, caResult[caResult.Length - 1] != 0 ? caResult.Length : caResult.Length - 1);
