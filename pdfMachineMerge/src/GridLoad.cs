@@ -64,8 +64,7 @@ namespace pdfMachineMerge
 			}
 
 			string sheets = "";
-			Excel excel = null;
-			excel = new Excel();
+			Excel excel = new Excel();
 
 			try
 			{
@@ -184,8 +183,7 @@ namespace pdfMachineMerge
 					throw new Exception(LANG.t("errUnsupFileType") + " [" + ext + "]");
 			}
 
-			Excel excel = null;
-			excel = new Excel();
+			Excel excel = new Excel();
 
 			try
 			{
@@ -213,14 +211,13 @@ namespace pdfMachineMerge
 					break;
 				}
 
-				object[,] arry;
 				// on rare occasions excel throws an exception requiring another attempt after a short delay
-				arry = null;
+				object[,] cells = null;
 				for (var i = 0; i < 5; i++)
 				{
 					try
 					{
-						arry = excel.readUsedCells();
+						cells = excel.readUsedCells();
 					}
 					catch (COMException ex)
 					{
@@ -238,24 +235,23 @@ namespace pdfMachineMerge
 					break;
 				}
 
-				// If all five read attempts hit "busy", arry is still null and the load fails
+				// If all five read attempts hit "busy", cells is still null and the load fails
 				// here.
-				if (arry == null)
+				if (cells == null)
 				{
 					LogManager.GetLogger("merge").Info("Excel did not return any data when reading data source: " + filename + ". Worksheet: "+sheetname);
 					throw new Exception("Error : Excel did not return any data when reading data source");
 				}
 
-				// The array is indexed [row, column], 1-based, so the first dimension counts rows
-				// even though the variable is named cols.
-				int cols = arry.GetLength(0);
-				int rows = arry.GetLength(1);
+				// The array is indexed [row, column], 1-based.
+				int numRows = cells.GetLength(0);
+				int numCols = cells.GetLength(1);
 
 				string duplicateColumns = "";
 				// get the column names
-				for (int j = 1; j <= rows && j < 1000; j++)
+				for (int j = 1; j <= numCols && j < 1000; j++)
 				{
-					object val = arry[1, j];
+					object val = cells[1, j];
 					if (val != null)
 					{
 						// new column
@@ -279,18 +275,16 @@ namespace pdfMachineMerge
 						// only load the rows if the new col has no duplicates
 						if (duplicateColumns.Length == 0)
 						{
-							for (int i = 2; i <= cols; i++)
+							for (int i = 2; i <= numRows; i++)
 							{
-								val = arry[i, j];
+								val = cells[i, j];
 								if (val == null)
 								{
 									val = "";
 								}
 								else if (val is string)
 								{
-									string s = val as string;
-									s = s.Trim();
-									val = s;
+									val = ((string)val).Trim();
 								}
 								else if (val is DateTime)
 								{
@@ -422,8 +416,7 @@ namespace pdfMachineMerge
 					throw new Exception(LANG.t("errUnsupFileType") + " [" + ext + "]");
 			}
 			
-			Excel excel = null;
-			excel = new Excel();
+			Excel excel = new Excel();
 
 			try
 			{
@@ -449,16 +442,15 @@ namespace pdfMachineMerge
 					break;
 				}
 
-				object[,] arry;
 				// on rare occasions excel throws an exception requiring another attempt after a short delay
-				arry = null;
+				object[,] cells = null;
 				for (var i = 0; i < 5; i++)
 				{
 					try
 					{
 						// Reads just the first row, so the rows dimension is 1 and the per-column
 						// row loop adds nothing.
-						arry = excel.readRow(1);
+						cells = excel.readRow(1);
 					}
 					catch (COMException ex)
 					{
@@ -476,20 +468,20 @@ namespace pdfMachineMerge
 					break;
 				}
 
-				if (arry == null)
+				if (cells == null)
 				{
 					LogManager.GetLogger("merge").Info("Excel did not return any data when reading data source: " + filename + ". Worksheet: " + sheetname);
 					throw new Exception("Error : Excel did not return any data when reading data source");
 				}
 
-				int cols = arry.GetLength(0);
-				int rows = arry.GetLength(1);
+				int numRows = cells.GetLength(0);
+				int numCols = cells.GetLength(1);
 
 				string duplicateColumns = "";
 				// get the column names
-				for (int j = 1; j <= rows && j < 1000; j++)
+				for (int j = 1; j <= numCols && j < 1000; j++)
 				{
-					object val = arry[1, j];
+					object val = cells[1, j];
 					if (val != null)
 					{
 						// new column
@@ -511,18 +503,16 @@ namespace pdfMachineMerge
 						// only load the rows if the new col has no duplicates
 						if (duplicateColumns.Length == 0)
 						{
-							for (int i = 2; i <= cols; i++)
+							for (int i = 2; i <= numRows; i++)
 							{
-								val = arry[i, j];
+								val = cells[i, j];
 								if (val == null)
 								{
 									val = "";
 								}
 								else if (val is string)
 								{
-									string s = val as string;
-									s = s.Trim();
-									val = s;
+									val = ((string)val).Trim();
 								}
 								else if (val is DateTime)
 								{
