@@ -55,14 +55,11 @@ namespace pdfMachineMerge {
         /// sent.
         /// </summary>
         public void validate(GeneratedEmail ge) {
-            int rowsCount =  merge.grid.cols[0].rows.Count;
             Hash vars = ge.getLiquidVars(ge.rowStart, ge.rowEnd);
-            mailer.EmailParms emailParms = subMergeFields(vars, this.templateParms);
+            subMergeFields(vars, this.templateParms);
         }
  
         public void send(GeneratedEmail ge) {
-            //if this is in preview mode rowsCount is 1
-            int rowsCount =  merge.grid.cols[0].rows.Count;
             mailer.EmailParms emailParms = null;
             if (merge.config.sendModeSetting == null) {
                 merge.config.sendModeSetting = Config.sendMode_dontSend;
@@ -89,13 +86,13 @@ namespace pdfMachineMerge {
                     if (this.templateParms.body.IndexOf("sign_here_list") == -1) {
                         throw new Exception("There was no {% sign_here_list %} tag detected in the email body.  The 'sign_here_list' tag is required when using a 'sign_here' filter. Fatal Error, can not continue.");
                     }
-                    List<String> removeDocIds = UploadToSignHere.upload(signHereList, "");
+                    List<String> links = UploadToSignHere.upload(signHereList, "");
                     //fix up the pdf file names in the removed docs w/ sh link to the doc
                     int i = 0;
                     string docList = "";
                     // Links are paired with signHereList by position, so upload must return one
                     // link per document in the same order.
-                    foreach(string link in removeDocIds) {
+                    foreach(string link in links) {
                         string pdfAttachName = signHereList[i++].pdfAttachName;
                         docList += "<br/> <a href=\"" + link + "\">" + pdfAttachName + "</a><br/>";
                     }
@@ -133,7 +130,7 @@ namespace pdfMachineMerge {
                         File.Move(combinedFileName, gdoc.pdfFilePath);
                     } catch (Exception e) {
                         string m = e.Message;
-                        log.Error(m.ToString() + " Error renaming: " + combinedFileName + " to: " + gdoc.pdfFilePath);
+                        log.Error(m + " Error renaming: " + combinedFileName + " to: " + gdoc.pdfFilePath);
                         throw new Exception(m);
                     }
                     ge.docs.RemoveRange(1, ge.docs.Count-1);
@@ -281,7 +278,7 @@ namespace pdfMachineMerge {
                 if (e.Message.ToLower().Contains("mail relay denied")) {
                     errormessage += " Try setting the From address in the merge profile.";
                 }
-                log.Error(errormessage.ToString() + " problem row: " + merge.grid.ToString(ge.rowEnd));
+                log.Error(errormessage + " problem row: " + merge.grid.ToString(ge.rowEnd));
 
                 // Disk-full errors close the connection and are rethrown, since no later email
                 // could be saved either.
@@ -364,7 +361,7 @@ namespace pdfMachineMerge {
             string lineFeed = "<br/>";
             subbedParms.body = TelvotroLiquid.run(vars, body, lineFeed, true, "email body");
 
-            subbedParms.smtpFromAddress = TelvotroLiquid.run(vars, templateParms.smtpFromAddress, "", false, "email 'From' address"); ;
+            subbedParms.smtpFromAddress = TelvotroLiquid.run(vars, templateParms.smtpFromAddress, "", false, "email 'From' address");
             subbedParms.smtpUnsubscribeAddress = TelvotroLiquid.run(vars, templateParms.smtpUnsubscribeAddress, "", false, "email 'Unsubscribe address'");
             subbedParms.smtpUnsubscribeSubject = TelvotroLiquid.run(vars, templateParms.smtpUnsubscribeSubject, "", false, "email 'Unsubscribe subject'");
             subbedParms.smtpUnsubscribeLink = TelvotroLiquid.run(vars, templateParms.smtpUnsubscribeLink, "", false, "email 'Unsubscribe link'");
