@@ -55,10 +55,9 @@ namespace pdfMachineMerge {
             //add the file or files.
              String args = ""; 
             args += makeArg("f", gd.pdfFilePath); 
-            String str = gd.wm;
-            if (!String.IsNullOrEmpty(str)) {
+            if (!String.IsNullOrEmpty(gd.wm)) {
                 any = true;
-                args += str;
+                args += gd.wm;
             }
             if (!any) {
                 return;
@@ -126,10 +125,9 @@ namespace pdfMachineMerge {
             }
 
             //add in any watermarks
-            String str = gd.wm;
-            if (!String.IsNullOrEmpty(str)) {
+            if (!String.IsNullOrEmpty(gd.wm)) {
                 any = true;
-                args += str;
+                args += gd.wm;
             }
             if (!any) {
                 return;
@@ -154,8 +152,8 @@ namespace pdfMachineMerge {
                     sb.Append(pwd.Substring(lastIdx, m.Index - lastIdx));
                 }
 
-                //the whole mergefield, includes the {{}}, ie... {{mergefield}}
-                string wholeMergField = pwd.Substring(m.Index + 2, m.Length - 4);
+                //the merge field's name, without the {{}}, ie... mergefield
+                string fieldName = pwd.Substring(m.Index + 2, m.Length - 4);
 
                 //find the field
                 int rowNum = ge.rowEnd;
@@ -164,12 +162,12 @@ namespace pdfMachineMerge {
                 if ((ge.rowsToEmailsMethod == "each_row_generates_attachment") || ge.rowsToEmailsMethod == "each_row_appends_attachment") {
                     rowNum = _rowNum;
                 }
-                object ovalue = ge.findHeaderVal(wholeMergField, rowNum);
+                object ovalue = ge.findHeaderVal(fieldName, rowNum);
 
                 // A missing field is fatal rather than merged as blank, so no document gets an
                 // unintended empty password or watermark.
                 if (ovalue == null) {
-                    throw new Exception("Merge field in password or watermark not found : " + wholeMergField);
+                    throw new Exception("Merge field in password or watermark not found : " + fieldName);
                 }
 
                 string value = ovalue.ToString();
@@ -217,11 +215,11 @@ namespace pdfMachineMerge {
                 // output; anything else, including an empty output, throws.
                 output = output.ToLower();
                 if (output.IndexOf("success") == -1) {
-                    var Log = LogManager.GetLogger("runSecurityStamper");
+                    var log = LogManager.GetLogger("runSecurityStamper");
                     if (exception != null) {
-                        Log.Error(exception.Message);
+                        log.Error(exception.Message);
                     }
-                    Log.Error("exec cmd: " + proc.StartInfo.FileName + " args: " + proc.StartInfo.Arguments);
+                    log.Error("exec cmd: " + proc.StartInfo.FileName + " args: " + proc.StartInfo.Arguments);
                     throw new Exception("error calling pdfMachineStamp: " + output);
                 } else {
                     // The args file is deleted only on success, so a failing run leaves it on disk
