@@ -56,17 +56,15 @@ namespace pdfMachineMerge
         /// with limit 10 and offset 20 give a count of 25 and 5 docids. Count and page are two
         /// separate queries.
         /// </summary>
-        public List<long> ftsSearch(string serachText, out long count, long limit = 0, long offset = 0)
+        public List<long> ftsSearch(string searchText, out long count, long limit = 0, long offset = 0)
         {
-            SQLiteCommand cmd = null;
-
             // get count of possible hits
-            cmd = getCmd("SELECT count(*) from fts_data where content MATCH @str");
-            cmd.Parameters.Add(new SQLiteParameter("@str", serachText));
+            SQLiteCommand cmd = getCmd("SELECT count(*) from fts_data where content MATCH @str");
+            cmd.Parameters.Add(new SQLiteParameter("@str", searchText));
             count = (long)cmd.ExecuteScalar();
 
             cmd = getCmd("SELECT docid from fts_data where content MATCH @str", limit, offset);
-            cmd.Parameters.Add(new SQLiteParameter("@str", serachText));
+            cmd.Parameters.Add(new SQLiteParameter("@str", searchText));
 
             SQLiteDataReader result = cmd.ExecuteReader();
             List<long> res = new List<long>();
@@ -121,8 +119,8 @@ namespace pdfMachineMerge
         public List<StringRec> getWithSameParent(long parentid, out long count, long limit = 0, long offset = 0)
         {
             // do the count
-            var cmd2 = getCmd("SELECT count(*) FROM docs WHERE parent = " + parentid.ToString());
-            count = (long)cmd2.ExecuteScalar();
+            var cmd = getCmd("SELECT count(*) FROM docs WHERE parent = " + parentid.ToString());
+            count = (long)cmd.ExecuteScalar();
 
             // then do the query
             return getWithSameParent(parentid, limit, offset);
@@ -217,9 +215,9 @@ namespace pdfMachineMerge
         {
             if (Connection == null)
                 openConnection();
-            var cmd2 = (SQLiteCommand)Connection.CreateCommand();
-            cmd2.CommandText = cmdS;
-            cmd2.ExecuteNonQuery();
+            var cmd = Connection.CreateCommand();
+            cmd.CommandText = cmdS;
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -242,8 +240,7 @@ namespace pdfMachineMerge
 
             var cmd = Connection.CreateCommand();
             cmd.CommandText = sql;
-            var z = cmd;
-            return z;
+            return cmd;
         }
 
 

@@ -15,9 +15,9 @@ namespace pdfMachineMerge {
         public static object deSerialize(string s) {
             // Expects "TypeName,json"; the first comma splits them, so type names cannot contain a
             // comma.
-            int command = s.IndexOf(',');
-            string className = s.Substring(0, command);
-            string val = s.Substring(command + 1);
+            int comma = s.IndexOf(',');
+            string className = s.Substring(0, comma);
+            string val = s.Substring(comma + 1);
             // An instance is created only to get its Type, so the type needs a public
             // parameterless constructor and must be in the calling assembly.
             return Serializer.deSerialize(System.Activator.CreateInstance(null, className).Unwrap().GetType(), val);
