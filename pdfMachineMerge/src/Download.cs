@@ -41,8 +41,8 @@ namespace pdfMachineMerge
 
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double bytesIn = double.Parse(e.BytesReceived.ToString());
-            double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            double bytesIn = e.BytesReceived;
+            double totalBytes = e.TotalBytesToReceive;
             // TotalBytesToReceive is -1 when the server sends no length, so these updates are
             // skipped to avoid dividing by it.
             if (totalBytes <= 0)
@@ -51,7 +51,7 @@ namespace pdfMachineMerge
             double percentage = bytesIn / totalBytes * 100;
             // For example, 512 of 2048 bytes gives 25. Min keeps the value within the bar's 0 to
             // 100 range.
-            this.progressBar1.Value = Math.Min(100, int.Parse(Math.Truncate(percentage).ToString()));
+            this.progressBar1.Value = Math.Min(100, (int)percentage);
         }
 
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)

@@ -168,26 +168,26 @@ namespace pdfMachineMerge
 
         public List<Object> makeRow()
         {
-            var R = new List<Object>();
+            var row = new List<Object>();
 
             for (int i = rowStart; i < rowEnd + 1; i++)
             {
                 for (int j = 0; j < grid.cols.Count; j++)
                 {
-                    object str = null;
+                    object value = null;
                     try
                     {
-                        str = grid.cols[j].rows[i];
+                        value = grid.cols[j].rows[i];
                     }
                     catch (Exception)
                     {
                         // ignore if data not there
                     }
 
-                    R.Add(str);
+                    row.Add(value);
                 }
             }
-            return R;
+            return row;
         }
     }
 }

@@ -46,10 +46,9 @@ namespace pdfMachineMerge
 			int i_result = 0;
 			for (int i = 0; i < input.Length; i += 2)
 			{
-				byte hd1;
-				hd1 = (byte)((decodeOneHexChar(input[i])) << 4);
-				hd1 += decodeOneHexChar(input[i + 1]);
-				result[i_result++] = hd1;
+				byte value = (byte)((decodeOneHexChar(input[i])) << 4);
+				value += decodeOneHexChar(input[i + 1]);
+				result[i_result++] = value;
 
 			}
 			return result;

@@ -52,9 +52,7 @@ namespace pdfMachineMerge
 				Thread.Sleep(3000);
 			}
 
-			string node = null;
-
-			node = ".\\node";
+			string node = ".\\node";
 
 			HtmlParms htmlParms = gd.attach.htmlParms;
 
@@ -121,13 +119,13 @@ namespace pdfMachineMerge
 				return args;
 
 			// liquid evaluate it
-			string foo = File.ReadAllText(stat.filename);
-			string newContents = TelvotroLiquid.run(liquidVars, foo, "\n", true, "");
+			string template = File.ReadAllText(stat.filename);
+			string newContents = TelvotroLiquid.run(liquidVars, template, "\n", true, "");
 			// re-save it
 			string newPath = stat.filename;
 			// Only a template whose Liquid changed anything is copied; otherwise the original path
 			// is passed unchanged.
-			if (newContents != foo)
+			if (newContents != template)
 			{
 				// not in same directory as regular pages/attahcments, as this
 				// may be deleted before node/chrome can save the actual files.

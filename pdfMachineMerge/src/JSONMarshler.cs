@@ -27,7 +27,7 @@ namespace pdfMachineMerge
             try
             {
                 func = (string)msg.func;
-                if (funcExists(func) == false) throw new Exception("unknown method: " + (string)msg.func);
+                if (funcExists(func) == false) throw new Exception("unknown method: " + func);
 
                 object retMessage = callFunc(func, msg);
 

@@ -89,11 +89,11 @@ namespace pdfMachineMerge
             var s = System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             // Serializer.deSerialize gives back an object, so the cast throws if the JSON holds
             // another type.
-            var x = (EmailTemplate)Serializer.deSerialize(s);
+            var et = (EmailTemplate)Serializer.deSerialize(s);
             // Profiles saved without SMS settings come back with a null sms, and later code reads
             // it without checking, so an empty one is put in.
-            if (x.sms == null) x.sms = new SMS();
-            return x;
+            if (et.sms == null) et.sms = new SMS();
+            return et;
         }
 
         /// <summary>
@@ -102,9 +102,9 @@ namespace pdfMachineMerge
         public static EmailTemplate deSerialize(string fn)
         {
             var s = System.IO.File.ReadAllText(fn);
-            var x = (EmailTemplate)Serializer.deSerialize(s);
-            if (x.sms == null) x.sms = new SMS();
-            return x;
+            var et = (EmailTemplate)Serializer.deSerialize(s);
+            if (et.sms == null) et.sms = new SMS();
+            return et;
         }
 
         /// <summary>
@@ -136,8 +136,7 @@ namespace pdfMachineMerge
         /// </summary>
         public string getEmailTemplateFilename()
         {
-            string s = Program.getDataDir() + "merge-profiles/" + id + "---" + MakeSafeFilename(name) + ".json";
-            return s;
+            return Program.getDataDir() + "merge-profiles/" + id + "---" + MakeSafeFilename(name) + ".json";
         }
 
         /// <summary>
@@ -176,8 +175,7 @@ namespace pdfMachineMerge
 
             if (lstIssues.Count == 0) return null;
 
-            var s = string.Join(", ", lstIssues);
-            return s;
+            return string.Join(", ", lstIssues);
         }
 
         public bool saveFilesEnabled()
