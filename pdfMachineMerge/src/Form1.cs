@@ -17,7 +17,7 @@ namespace pdfMachineMerge
             webView21.NavigationCompleted += Form_NavigationCompleted;
             webView21.WebMessageReceived += OnMessage;
             webView21.CoreWebView2InitializationCompleted += InitializationCompleted;
-            Wait(url);
+            initWebView(url);
         }
 
         private async void InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)
@@ -26,7 +26,7 @@ namespace pdfMachineMerge
             await webView21.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(script);
         }
 
-        private async void Wait(string url)
+        private async void initWebView(string url)
         {
             var opts = new CoreWebView2EnvironmentOptions();
             var env = await CoreWebView2Environment.CreateAsync(null, null, opts);
