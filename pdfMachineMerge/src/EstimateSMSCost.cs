@@ -49,7 +49,7 @@ namespace pdfMachineMerge
                         // Numbers without a leading + are read as belonging to the template's
                         // default country. A parse failure leaves the value null, so the number is
                         // counted as invalid rather than stopping the loop.
-                        orderedNum = pnu.Parse(num.ToString(), emailTemplate.sms.defaultCountryCode);
+                        orderedNum = pnu.Parse(num, emailTemplate.sms.defaultCountryCode);
                     }
                     catch (Exception)
                     {

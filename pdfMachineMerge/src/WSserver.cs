@@ -62,7 +62,7 @@ namespace pdfMachineMerge {
 				}
 				t.Stop();
 			};
-			t.Interval = (int)(3000); // ms
+			t.Interval = 3000; // ms
 			t.Start();
 		}
 	}
