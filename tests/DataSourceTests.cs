@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 namespace pdfMachineMerge.Tests
 {
-    // Issue 6: Grid.load and Grid.loadColumnNames over CSV, Excel workbooks and online sheets.
+    // Grid.load and Grid.loadColumnNames over CSV, Excel workbooks and online sheets.
     public class DataSourceTests
     {
         static DataSourceTests()
