@@ -16,8 +16,7 @@ namespace pdfMachineMerge
     {
         static ILog log = LogManager.GetLogger("merge");
 
-        public static string pdfFilesDir { get { return Program.getDataDir() + "mergeFiles"; } }
-        public static string mergeFilesDir { get { return pdfFilesDir; } }
+        public static string mergeFilesDir { get { return Program.getDataDir() + "mergeFiles"; } }
 
         public EmailTemplate et;
         public Config config;
@@ -156,7 +155,7 @@ namespace pdfMachineMerge
 
         void makeDocs()
         {
-            Directory.CreateDirectory(pdfFilesDir);
+            Directory.CreateDirectory(mergeFilesDir);
             List<string> baseNames = new List<string>();
             foreach (GeneratedEmail ge in generatedEmails)
             {
@@ -168,7 +167,7 @@ namespace pdfMachineMerge
                     string ext = Extension.getExtension(pa.templateFile);
                     for (int r = ge.rowStart; r <= (perRow ? ge.rowEnd : ge.rowStart); r++)
                     {
-                        ge.docs.Add(new GeneratedDoc(ge, pa, pdfFilesDir, ext, baseNames, pa.templateFile, a, r));
+                        ge.docs.Add(new GeneratedDoc(ge, pa, mergeFilesDir, ext, baseNames, pa.templateFile, a, r));
                     }
                 }
                 mergeStatus.maxDocs += ge.docs.Count;
@@ -184,7 +183,7 @@ namespace pdfMachineMerge
                     string templateFile = gd.attach.templateFile;
                     if (Extension.isHtmlDoc(templateFile) || Extension.isTextDoc(templateFile))
                     {
-                        if (!htmlDocs.ContainsKey(gd.attach)) htmlDocs[gd.attach] = new HtmlDocs(this, gd.attach, pdfFilesDir);
+                        if (!htmlDocs.ContainsKey(gd.attach)) htmlDocs[gd.attach] = new HtmlDocs(this, gd.attach, mergeFilesDir);
                         SignHereParms.recorded = new List<SignHereParms>();
                         htmlDocs[gd.attach].generate(gd);
                         if (SignHereParms.recorded.Count > 0) gd.signHereParms = SignHereParms.recorded;
@@ -193,7 +192,7 @@ namespace pdfMachineMerge
                     }
                     else if (Extension.isPDFDoc(templateFile) || Extension.getExtension(templateFile) == "")
                     {
-                        GeneratePDFdocs.generate(this, gd, pdfFilesDir);
+                        GeneratePDFdocs.generate(this, gd, mergeFilesDir);
                     }
                     else
                     {
