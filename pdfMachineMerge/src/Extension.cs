@@ -19,8 +19,7 @@ namespace pdfMachineMerge
         public static String getExtension(String file)
         {
             Regex rgx = new Regex(@"\.[0-9a-z]+$", extensionRegexOptions);
-            var xm = rgx.Match(file);
-            return xm.ToString().ToLower();
+            return rgx.Match(file).ToString().ToLower();
         }
 
         public static bool isWordDoc(String file)
